@@ -95,7 +95,7 @@ internal class CommissionRecovery
 			{
 				if (detailsDataSet.Tables.Contains("CommissionBillMasterTable"))
 				{
-					dalDEMaster = MIDEMasterDALFactory.GetDEMasterDALExtended(dataLibrary,MIDEMaster.CommBillMaster);
+					dalDEMaster = MIDEMasterDALFactory.GetDEMasterDALExtended(dataLibrary,MIDEMaster.CommissionBill);
 					
 					// The bill row is saved before the recovery transaction begins, so a later
 					// failure in the recovery loop does not roll back a bill that has already been

@@ -298,7 +298,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
                 }
                 else
                 {
-                    CommonLib commLib = new CommonLib(this.datalibrary);
+                    CommonLib.CommonLib commLib = new CommonLib.CommonLib(this.datalibrary);
                     // On edit, the stored deposit is removed and rebuilt only when
                     // IsPremDepoOrRecordUpdated returns false for this policy; otherwise existing
                     // deposits are left alone.
@@ -698,10 +698,10 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
                         paraList[5].Value = newRow["RiderTerm"];
                         paraList[6].Value = newRow["RiderPPT"];
                         paraList[9].Value = newRow["RideKey"];
-                        // Expiry and premium end date are both derived from the rider's
-                        // commencement date and its term.
+                        // Expiry is derived from the rider's commencement date and its term, the
+                        // premium end date from the commencement date and its premium term.
                         paraList[7].Value = calcBridge.GetMaturityDate(Convert.ToDateTime(newRow["CommDate"]), Convert.ToInt32(newRow["RiderTerm"]));
-                        paraList[8].Value = calcBridge.GetPremEndDate(Convert.ToDateTime(newRow["CommDate"]), Convert.ToInt32(newRow["RiderTerm"]));
+                        paraList[8].Value = calcBridge.GetPremEndDate(Convert.ToDateTime(newRow["CommDate"]), Convert.ToInt32(newRow["RiderPPT"]));
 
                         queryString = Bralerio.Shared.VMGold.DBSettings.AppDBName(this.datalibrary.DBInUse) + "." + Bralerio.Shared.VMGold.DBSettings.DBObjectOwner + ".spPolicyRiderSave";
                         this.datalibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, queryString, paraList);
@@ -754,8 +754,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 
                 // Delete the existing additional info of the policy
                 queryString = Bralerio.Shared.VMGold.DBSettings.AppDBName(this.datalibrary.DBInUse) + "." + Bralerio.Shared.VMGold.DBSettings.DBObjectOwner + ".spPolicyAddiInfoDelete " + Polikey;
-                // All additional info for the policy is deleted before it is rewritten.
-                this.datalibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, queryString);
+                // All additional info for the policy is deleted before it is rewritten. The key
+                // follows the procedure's name, so the call is sent as a text batch.
+                this.datalibrary.ExecuteNonQuery(trans, CommandType.Text, queryString);
 
                 foreach (DataRow newRow in AddiRowCollection)
                 {
@@ -1386,9 +1387,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
                         // the FUP date must be strictly later.
                         if (Convert.ToDateTime(data.Rows[0]["LastPremdate"].ToString()) >= Convert.ToDateTime(masterRow["FUPDate"]))
                         {
-                            // Error type 1 is added to the collection; SaveMasterDetails aborts
-                            // only on entries that the ErrorTypes.Error filter returns.
-                            errorType = 1;
+                            // Error type 0 (ErrorTypes.Error) is added, so SaveMasterDetails
+                            // refuses the save, as it does for a duplicate number.
+                            errorType = 0;
                             fieldID = 1;
                             columnName = "FUPDate";
                             resultStatus = "Premium Deposit entry already done upto " + Convert.ToDateTime(data.Rows[0]["LastPremdate"].ToString()).ToString("dd/MM/yyyy") + "\n Please enter valid FUP Date";

@@ -60,11 +60,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 			try
 			{
 				
-				// Only CommReceivedSave has a uniqueness rule. Any other transaction adds no
+				// Only CommissionReceivedInsurer has a uniqueness rule. Any other transaction adds no
 				// errors and falls through to return true.
 				switch(transaction)
 				{
-                    case MITransaction.CommReceivedSave:
+                    case MITransaction.CommissionReceivedInsurer:
                         returnValue = CommReceivedCheckUnique(masterRow);
                         if (returnValue > 0) Errors.Add(new Error(ErrorTypes.Bralerio, SeverityTypes.Important, 0, "Duplicate", "Cannot save record. Commission already received."));	
                         break;					
