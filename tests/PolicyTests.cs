@@ -1,0 +1,141 @@
+using System;
+using System.Data;
+using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI;
+using Bralerio.Shared.DataAccess;
+using Xunit;
+
+namespace VMGold.MI.Tests
+{
+	public class PolicyTests
+	{
+		private readonly DataLib lib = Db.NewDataLib();
+		private readonly InsurerPolicyMaster master = new InsurerPolicyMaster();
+		private readonly int insurer;
+		private readonly int product;
+		private readonly int rider;
+		private readonly int fund;
+		private static readonly DateTime CommDate = new DateTime(2024, 4, 1);
+
+		public PolicyTests()
+		{
+			master.DataLibrary = lib;
+			insurer = Db.Insert("UXInsurer", "InsuShorName", "LIC");
+			product = Db.Insert("UXProduct", "InsuID", insurer, "ProdShorName", "Endowment", "StarDate", new DateTime(2020, 1, 1));
+			rider = Db.Insert("UXRider", "ProdID", product, "RideShorName", "Accident");
+			fund = Db.Insert("UXFund", "ProdID", product, "FundName", "Equity");
+			Db.Insert("UXCommRate", "ProdID", product, "PoliYear", 1, "CommRate", 25.0);
+		}
+
+		/// <summary>A new policy's row and details as a screen fills them in: one premium adjusted.</summary>
+		internal static (DataRow, DataSet) NewPolicy(InsurerPolicyMaster master, int insurer, int product, string number)
+		{
+			DataRow row = master.GetMasterRow(0);
+			row["PoliKey"] = 0;
+			row["PoliNumb"] = number;
+			row["InsuID"] = insurer;
+			row["ProdID"] = product;
+			row["CommDate"] = CommDate;
+			row["Term"] = 10;
+			row["PremTerm"] = 5;
+			row["PaymMode"] = "Y";
+			row["FUPDate"] = CommDate.AddYears(1);
+			row["DueDate"] = CommDate.AddYears(1);
+			row["CompDate"] = CommDate;
+			row["SumAssu"] = 100000m;
+			row["PoliStatCode"] = 1;
+			row["ModiBy"] = 1;
+			row["IsECS"] = false;
+			row["premAjdusted"] = 1;
+
+			DataSet details = master.GetMasterDetailData(Db.Parameters("PoliKey", 0, "ProdID", product));
+			DataTable schedule = details.Tables["PremiumScheduleData"];
+			for (int year = 0; year < 2; year++)
+				schedule.Rows.Add(ScheduleRow(schedule, CommDate.AddYears(year)));
+			return (row, details);
+		}
+
+		private static DataRow ScheduleRow(DataTable schedule, DateTime dueDate)
+		{
+			DataRow row = schedule.NewRow();
+			row["DueDate"] = dueDate;
+			row["PaymMode"] = "Y";
+			row["Basic Premium"] = 10000m;
+			row["Rider Premium"] = 500m;
+			row["Commissionable Premium"] = 10000m;
+			row["Taxable Premium"] = 10500m;
+			row["Installment Premium"] = 10500m;
+			row["Annual Premium"] = 10500m;
+			return row;
+		}
+
+		private int KeyOf(string number)
+		{
+			foreach (DataRow key in master.GetMasterKeyData("PoliNumb").Rows)
+			{
+				if ((string)key["PoliNumb"] == number) return (int)key["PoliKey"];
+			}
+			return 0;
+		}
+
+		[Fact]
+		public void NewPolicyWithDetailsSavesAndReadsBack()
+		{
+			string number = Db.Unique("P");
+			(DataRow row, DataSet details) = NewPolicy(master, insurer, product, number);
+			row["IsECS"] = true;
+			row["AccoNumb"] = "ACC1";
+			row["Bank"] = "SBI";
+			row["Branch"] = "Fort";
+			row["MandExpiDate"] = new DateTime(2030, 1, 1);
+			details.Tables["ECSDetails"].Rows.Add("APR", new DateTime(2025, 4, 5));
+			DataRow riderRow = details.Tables["RiderDetails"].Rows[0];
+			riderRow["Select"] = true;
+			riderRow["RowStatus"] = 1;
+			riderRow["CommDate"] = CommDate;
+			riderRow["RiderSum"] = 50000m;
+			riderRow["RiderPrem"] = 500m;
+			riderRow["RiderTerm"] = 10;
+			riderRow["RiderPPT"] = 5;
+			details.Tables["CashFlowDetails"].Rows.Add(1, new DateTime(2029, 4, 1), 20000m, "S", "Survival");
+			details.Tables["AnnuityDetails"].Rows.Add(DBNull.Value, 1000m, new DateTime(2034, 4, 1), new DateTime(2044, 4, 1), "Y", 800m, 10m, DBNull.Value, "annuity");
+			DataTable additional = details.Tables["AdditionalInfo"];
+			additional.Columns.Add("Agent Code", typeof(string));
+			DataRow info = additional.NewRow();
+			info["RowStatus"] = 1;
+			info["Agent Code"] = "AG7";
+			additional.Rows.Add(info);
+			DataTable units = new DataTable("ULIPFundStatus");
+			units.Columns.Add("RowStatus", typeof(byte));
+			units.Columns.Add("FundId", typeof(int));
+			units.Columns.Add("FundName", typeof(string));
+			units.Columns.Add("UnitsAdjusted", typeof(double));
+			units.Columns.Add("CloseBal", typeof(double));
+			units.Columns.Add("TranDate", typeof(DateTime));
+			units.Rows.Add(1, fund, "Equity", 100d, 100d, CommDate);
+			details.Tables.Add(units);
+			details.Tables["PolicyAvailableUlipFunds"].Rows.Add(fund, "Equity", 100m);
+
+			Assert.True(master.SaveMasterDetails(row, details));
+
+			int key = KeyOf(number);
+			DataRow saved = master.GetMasterRow(key);
+			Assert.Equal(number, saved["PoliNumb"]);
+			Assert.Equal(1, Convert.ToInt32(saved["IsValidRecord"]));
+			Assert.Equal(true, saved["IsECS"]);
+			Assert.Equal(10500m, saved["TotaPremPaid"]);
+			DataSet read = master.GetMasterDetailData(Db.Parameters("PoliKey", key, "ProdID", product));
+			DataRow savedRider = read.Tables["RiderDetails"].Rows[0];
+			Assert.Equal(true, savedRider["Select"]);
+			Assert.Equal(new DateTime(2034, 4, 1), savedRider["RideExpiDate"]);
+			Assert.Equal(new DateTime(2029, 3, 31), savedRider["RidePremEndDate"]);
+			Assert.Single(read.Tables["CashFlowDetails"].Rows);
+			Assert.Equal("annuity", read.Tables["AnnuityDetails"].Rows[0]["Remarks"]);
+			Assert.Equal("APR", read.Tables["ECSDetails"].Rows[0]["DueDate"]);
+			Assert.Equal("AG7", read.Tables["AdditionalInfo"].Rows[0]["Agent Code"]);
+			Assert.Equal(100m, read.Tables["PolicyAvailableUlipFunds"].Rows[0]["Allocation"]);
+			Assert.Equal(2, read.Tables["PremiumScheduleData"].Rows.Count);
+			Assert.Equal(100m, Db.Scalar("SELECT d.CBUnits FROM dbo.UXUlipTran t JOIN dbo.UXUlipTranDeta d ON d.TranId = t.TranID WHERE t.PoliKey = @p0 AND t.CBFriz = 1", key));
+			Assert.Equal(2500d, Db.Scalar("SELECT r.CommReceivable FROM dbo.UXPremDepo d JOIN dbo.UXCommReceivable r ON r.PremDepoKey = d.PremDepoKey WHERE d.PoliKey = @p0", key));
+		}
+	}
+}
