@@ -77,6 +77,18 @@ namespace VMGold.MI.Tests
 			return 0;
 		}
 
+		private int SaveNew(string number)
+		{
+			(DataRow row, DataSet details) = NewPolicy(master, insurer, product, number);
+			Assert.True(master.SaveMasterDetails(row, details));
+			return KeyOf(number);
+		}
+
+		private DataSet DetailsOf(int key)
+		{
+			return master.GetMasterDetailData(Db.Parameters("PoliKey", key, "ProdID", product));
+		}
+
 		[Fact]
 		public void NewPolicyWithDetailsSavesAndReadsBack()
 		{
@@ -136,6 +148,111 @@ namespace VMGold.MI.Tests
 			Assert.Equal(2, read.Tables["PremiumScheduleData"].Rows.Count);
 			Assert.Equal(100m, Db.Scalar("SELECT d.CBUnits FROM dbo.UXUlipTran t JOIN dbo.UXUlipTranDeta d ON d.TranId = t.TranID WHERE t.PoliKey = @p0 AND t.CBFriz = 1", key));
 			Assert.Equal(2500d, Db.Scalar("SELECT r.CommReceivable FROM dbo.UXPremDepo d JOIN dbo.UXCommReceivable r ON r.PremDepoKey = d.PremDepoKey WHERE d.PoliKey = @p0", key));
+		}
+		[Fact]
+		public void EditSavesTheReadRowAgainAndRebuildsTheDeposit()
+		{
+			int key = SaveNew(Db.Unique("P"));
+			DataRow row = master.GetMasterRow(key);
+			row["Remarks"] = "edited";
+
+			Assert.True(master.SaveMasterDetails(row, DetailsOf(key)));
+
+			Assert.Equal("edited", master.GetMasterRow(key)["Remarks"]);
+			Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT count(*) FROM dbo.UXPremDepo WHERE PoliKey = @p0", key)));
+			Assert.Equal(2, DetailsOf(key).Tables["PremiumScheduleData"].Rows.Count);
+		}
+
+		[Fact]
+		public void KeyListIsSortedByTheGivenColumn()
+		{
+			string later = Db.Unique("Z");
+			string earlier = Db.Unique("A");
+			SaveNew(later);
+			SaveNew(earlier);
+
+			DataTable keys = master.GetMasterKeyData("PoliNumb");
+
+			int earlierAt = -1, laterAt = -1;
+			for (int i = 0; i < keys.Rows.Count; i++)
+			{
+				if ((string)keys.Rows[i]["PoliNumb"] == earlier) earlierAt = i;
+				if ((string)keys.Rows[i]["PoliNumb"] == later) laterAt = i;
+			}
+			Assert.True(earlierAt >= 0 && earlierAt < laterAt);
+		}
+
+		[Fact]
+		public void DeleteRemovesThePolicyAndItsDetails()
+		{
+			string number = Db.Unique("P");
+			int key = SaveNew(number);
+
+			Assert.True(master.DeleteMaster(key));
+
+			Assert.Equal(DataRowState.Detached, master.GetMasterRow(key).RowState);
+			Assert.Equal(0, KeyOf(number));
+			Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT count(*) FROM dbo.UXPoliPremSche WHERE PoliKey = @p0", key)));
+		}
+
+		[Fact]
+		public void DuplicateNumberAtTheSameInsurerIsRefused()
+		{
+			string number = Db.Unique("P");
+			SaveNew(number);
+			(DataRow row, DataSet details) = NewPolicy(master, insurer, product, number);
+
+			var refused = Assert.Throws<Bralerio.AppServices.Exception.Exception>(() => master.SaveMasterDetails(row, details));
+
+			Assert.Contains("Duplicate Policy Number", refused.Message);
+		}
+
+		[Fact]
+		public void FupDateOnOrBeforeTheLastDepositIsRefused()
+		{
+			int key = SaveNew(Db.Unique("P"));
+			DataRow row = master.GetMasterRow(key);
+			row["FUPDate"] = CommDate;
+
+			var refused = Assert.Throws<Bralerio.AppServices.Exception.Exception>(() => master.SaveMasterDetails(row, DetailsOf(key)));
+
+			Assert.Contains("Premium Deposit entry already done", refused.Message);
+			Assert.Equal(CommDate.AddYears(1), master.GetMasterRow(key)["FUPDate"]);
+		}
+
+		[Fact]
+		public void PolicyCommencingBeforeTheProductStartsIsSavedAsNotValid()
+		{
+			Db.Scalar("UPDATE dbo.UXProduct SET StarDate = @p0 WHERE ProdID = @p1", CommDate.AddDays(1), product);
+
+			int key = SaveNew(Db.Unique("P"));
+
+			Assert.Equal(0, Convert.ToInt32(master.GetMasterRow(key)["IsValidRecord"]));
+		}
+
+		[Fact]
+		public void UnselectedRidersAndDeletedCashFlowsAreRemoved()
+		{
+			string number = Db.Unique("P");
+			(DataRow row, DataSet details) = NewPolicy(master, insurer, product, number);
+			DataRow riderRow = details.Tables["RiderDetails"].Rows[0];
+			riderRow["Select"] = true;
+			riderRow["RowStatus"] = 1;
+			riderRow["CommDate"] = CommDate;
+			riderRow["RiderTerm"] = 10;
+			riderRow["RiderPPT"] = 5;
+			details.Tables["CashFlowDetails"].Rows.Add(1, new DateTime(2029, 4, 1), 20000m, "S", "Survival");
+			master.SaveMasterDetails(row, details);
+			int key = KeyOf(number);
+			DataSet saved = DetailsOf(key);
+			saved.Tables["RiderDetails"].Rows[0]["Select"] = false;
+			saved.Tables["CashFlowDetails"].Rows[0]["RowStatus"] = 3;
+
+			Assert.True(master.SaveMasterDetails(master.GetMasterRow(key), saved));
+
+			DataSet read = DetailsOf(key);
+			Assert.Equal(false, read.Tables["RiderDetails"].Rows[0]["Select"]);
+			Assert.Empty(read.Tables["CashFlowDetails"].Rows);
 		}
 	}
 }
