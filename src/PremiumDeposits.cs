@@ -229,8 +229,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 						// The deposit row and the adjustment written by DeleteULIPData are
 						// committed here, before the warning is thrown. The caller therefore gets
 						// an exception even though the delete has been stored. The "FundRow"
-						// source lets the caller tell this case apart from a failure.
+						// source lets the caller tell this case apart from a failure. The
+						// committed transaction is let go, so the catch below does not roll it
+						// back.
 						trans.Commit();
+						trans = null;
 						retValue = true;
 						polErrors.Add(new Error(ErrorTypes.Insurer, SeverityTypes.Warning, 0, "FundRow", msg));
 						throw new Exception.Exception(polErrors);
@@ -672,10 +675,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 						ErrorCollection polErrors = new ErrorCollection();
 						msg = "Units entry of this premium deposit cannot be reverted as \nthe balances will become negative. \n An adjustment entry has been created with the remark \n 'From dishonour premium deposit entry'";
 						// As in DeleteMaster, the save and the unit adjustment are committed
-						// first. The "Dishonoured" warning is then thrown, so the caller sees an
-						// exception for stored work. Other errors of this type are swallowed here,
-						// and the save carries on to the final commit.
+						// first and the transaction is let go. The "Dishonoured" warning is then
+						// thrown, so the caller sees an exception for stored work. Other errors of
+						// this type are swallowed here, and the save carries on to the final commit.
 						trans.Commit();
+						trans = null;
 						retValue = true;
 						polErrors.Add(new Error(ErrorTypes.Insurer, SeverityTypes.Warning, 0, "Dishonoured", msg));
 						throw new Exception.Exception(polErrors);

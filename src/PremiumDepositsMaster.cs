@@ -244,9 +244,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 			}
 			catch(System.Exception exp)
 			{
-				// This message names GetMasterRow, not GetMasterDetailData, so logs will show that
-				// method name for failures raised here.
-				throw new AppServices.Exception.Exception("SYSTEM exception occured in Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI.PremiumDepositsMaster.GetMasterRow() " + exp.Message, exp);
+				throw new AppServices.Exception.Exception("SYSTEM exception occured in Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI.PremiumDepositsMaster.GetMasterDetailData() " + exp.Message, exp);
 			}
 		}
 
