@@ -465,8 +465,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 
 				// Get the tolerance amount from UXCommTolerance using InsuID
 				strSQL=" SELECT CommToleAmou AS ToleranceAmount ,IsPlusTole AS IsPlusToleAmou "
-					+ " ,IsMinuTole AS IsMinuToleAmou , cast(0 as FLOAT(10,0)) AS CommReceivable , "
-					+ " cast(0 as FLOAT(10,0)) AS CommReceived  "
+					+ " ,IsMinuTole AS IsMinuToleAmou , cast(0 as FLOAT) AS CommReceivable , "
+					+ " cast(0 as FLOAT) AS CommReceived  "
 					+ " FROM  " + DBSettings.AppDBName(datalibrary.DBInUse) + "." + DBSettings.DBObjectOwner 
 					+ ".UXCommTolerance Where InsuID =" + Convert.ToInt32(masterRow["InsuID"].ToString());
 

@@ -152,7 +152,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 			}
 			catch(System.Exception exc)
 			{
-				throw new Bralerio.AppServices.Exception.Exception("SYSTEM exception occured in Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI.CommissionReceiptsMaster.GetMasterRow() "+exc.Message,exc);
+				throw new Bralerio.AppServices.Exception.Exception("SYSTEM exception occured in Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI.CommissionReceiptsMaster.GetMasterDetailData() "+exc.Message,exc);
 			}
 		}
 		/// <summary>
