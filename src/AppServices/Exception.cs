@@ -42,6 +42,8 @@ namespace Bralerio.AppServices.Exception
 		}
 
 		public ErrorTypes ErrorType { get { return errorType; } }
+		public SeverityTypes Severity { get { return severity; } }
+		public int FieldID { get { return fieldID; } }
 		public string ErrorSource { get { return errorSource; } }
 		public string Message { get { return message; } }
 	}
