@@ -1,7 +1,8 @@
 -- The VMGold database: the tables and stored procedures that the MI data access layer calls,
 -- written for PostgreSQL, which runs them behind the SQL Server stand-in (stubs/). A procedure is a
 -- function; its result set is what it returns, its Output parameters are OUT parameters.
--- T-SQL bit columns are smallint 0/1; commission amounts are float.
+-- T-SQL bit columns are smallint 0/1; commission receivable and received are whole units (int), as the DAL
+-- reads and sends them; recovery and tolerance amounts are float.
 CREATE SCHEMA dbo;
 SET search_path = dbo, public;
 
@@ -47,10 +48,10 @@ CREATE TABLE UXPremDepo (
 	CheqNumb varchar(16), Bank varchar(50), Branch varchar(15), CollCent varchar(25), Remarks varchar(255),
 	PaymMode char(1), ModiBy smallint);
 CREATE TABLE UXCommReceivable (
-	ReceivableID serial PRIMARY KEY, PremDepoKey int, DueDate timestamp, Premium numeric(18,2), PoliYear smallint,
-	CommReceivable float, IsReco smallint NOT NULL DEFAULT 0, Remarks varchar(255));
+	ReceivableID serial PRIMARY KEY, PremDepoKey int REFERENCES UXPremDepo ON DELETE CASCADE, DueDate timestamp,
+	Premium numeric(18,2), PoliYear smallint, CommReceivable int, IsReco smallint NOT NULL DEFAULT 0, Remarks varchar(255));
 CREATE TABLE UXCommReceived (
-	ReceivedID serial PRIMARY KEY, ReceivableID int, CommReceived float, CommBillID int, ModiBy smallint,
+	ReceivedID serial PRIMARY KEY, ReceivableID int, CommReceived int, CommBillID int, ModiBy smallint,
 	CommRecoID int, RecoCaus smallint, RecoAmou float);
 CREATE TABLE UXCommBillMast (CommBillID serial PRIMARY KEY, BillCode varchar(20), AgenID int, BillDate timestamp);
 
@@ -117,7 +118,13 @@ END $$;
 CREATE FUNCTION spPolicyIsExist(PoliKey int, PoliNumb text, InsuID int, OUT PoliCount int) LANGUAGE sql AS
 $$ SELECT count(*)::int FROM UXPolicy p WHERE p.PoliNumb = $2 AND p.InsuID = $3 AND p.PoliKey <> coalesce($1, 0) $$;
 
+-- The policy with its details, its deposits (their receivables go with them) and receipts, and its ULIP transactions.
 CREATE FUNCTION spPolicyDelete(polikey int) RETURNS void LANGUAGE sql AS $$
+	DELETE FROM UXCommReceived r USING UXCommReceivable cr, UXPremDepo d
+		WHERE r.ReceivableID = cr.ReceivableID AND cr.PremDepoKey = d.PremDepoKey AND d.PoliKey = $1;
+	DELETE FROM UXPremDepo t WHERE t.PoliKey = $1;
+	DELETE FROM UXUlipTranDeta d USING UXUlipTran t WHERE d.TranId = t.TranID AND t.PoliKey = $1;
+	DELETE FROM UXUlipTran t WHERE t.PoliKey = $1;
 	DELETE FROM UXPoliRider t WHERE t.PoliKey = $1;
 	DELETE FROM UXPoliCashFlow t WHERE t.PoliKey = $1;
 	DELETE FROM UXPoliAnnu t WHERE t.PoliKey = $1;
@@ -272,18 +279,19 @@ RETURNS TABLE (TranId int, FundId int, Fund varchar, NAV numeric, Units numeric,
 $$ SELECT d.TranId, d.FundId, f.FundName, d.NAV, d.Units, d.CBUnits, d.Remark FROM UXUlipTranDeta d
 	LEFT JOIN UXFund f ON f.FundId = d.FundId WHERE d.TranId = $1 ORDER BY d.FundId $$;
 
+-- @CBFriz left out keeps the stored value, and is 0 on insert.
 CREATE FUNCTION spUlipTranSave(PoliKey int, TranDate timestamp, TranTypeId int, Amount numeric, SwitchFee numeric, Remarks text,
-	PremDepoKey int, ModiBy int, INOUT TranID int, CBFriz int DEFAULT 0)
+	PremDepoKey int, ModiBy int, INOUT TranID int, CBFriz int DEFAULT NULL)
 LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
 	IF coalesce(tranid, 0) = 0 THEN
 		INSERT INTO UXUlipTran AS t (PoliKey, TranDate, TranTypeId, Amount, SwitchFee, Remarks, PremDepoKey, CBFriz, ModiBy)
-		VALUES (polikey, trandate, trantypeid, amount, switchfee, remarks, nullif(premdepokey, 0), cbfriz, modiby)
+		VALUES (polikey, trandate, trantypeid, amount, switchfee, remarks, nullif(premdepokey, 0), coalesce(cbfriz, 0), modiby)
 		RETURNING t.TranID INTO tranid;
 	ELSE
 		UPDATE UXUlipTran t SET (PoliKey, TranDate, TranTypeId, Amount, SwitchFee, Remarks, PremDepoKey, CBFriz, ModiBy)
-			= (polikey, trandate, trantypeid, amount, switchfee, remarks, nullif(premdepokey, 0), cbfriz, modiby)
+			= (polikey, trandate, trantypeid, amount, switchfee, remarks, nullif(premdepokey, 0), coalesce(cbfriz, t.CBFriz), modiby)
 		WHERE t.TranID = tranid;
 	END IF;
 END $$;
@@ -415,7 +423,7 @@ $$ SELECT * FROM spUlipTranDetails($1) $$;
 
 -- ---------------------------------------------------------------- Commission receipts, keyed by ReceivableID
 CREATE FUNCTION spCommReceiptsGetKeyRows(sortcolumn text DEFAULT '')
-RETURNS TABLE (ReceivableID int, PoliNumb varchar, DueDate timestamp, CommReceivable float) LANGUAGE plpgsql AS $$
+RETURNS TABLE (ReceivableID int, PoliNumb varchar, DueDate timestamp, CommReceivable int) LANGUAGE plpgsql AS $$
 BEGIN
 	RETURN QUERY EXECUTE format('SELECT * FROM (SELECT cr.ReceivableID, p.PoliNumb, cr.DueDate, cr.CommReceivable FROM UXCommReceivable cr'
 		' JOIN UXPremDepo d ON d.PremDepoKey = cr.PremDepoKey LEFT JOIN UXPolicy p ON p.PoliKey = d.PoliKey) k ORDER BY %I', SortColumn($1, 'receivableid'));
@@ -447,7 +455,7 @@ $$ DELETE FROM UXCommReceived r WHERE r.ReceivableID = $1 AND r.CommRecoID IS NU
 
 -- ---------------------------------------------------------------- Commission recovery, keyed by ReceivedID
 CREATE FUNCTION spCommRecoGetKeyRows(sortcolumn text DEFAULT '')
-RETURNS TABLE (ReceivedID int, PoliNumb varchar, CommReceived float, RecoAmou float) LANGUAGE plpgsql AS $$
+RETURNS TABLE (ReceivedID int, PoliNumb varchar, CommReceived int, RecoAmou float) LANGUAGE plpgsql AS $$
 BEGIN
 	RETURN QUERY EXECUTE format('SELECT * FROM (SELECT r.ReceivedID, p.PoliNumb, r.CommReceived, r.RecoAmou FROM UXCommReceived r'
 		' JOIN UXCommReceivable cr ON cr.ReceivableID = r.ReceivableID JOIN UXPremDepo d ON d.PremDepoKey = cr.PremDepoKey'

@@ -63,7 +63,7 @@ namespace VMGold.MI.Tests
 
 			DataRow saved = receipts.GetMasterRow(receivable);
 			Assert.NotEqual(DBNull.Value, saved["ReceivedID"]);
-			Assert.Equal(500d, saved["CommReceived"]);
+			Assert.Equal(500, saved["CommReceived"]);
 			Assert.Equal(Db.Scalar("SELECT CommBillID FROM dbo.UXCommBillMast WHERE BillCode = @p0", billCode), saved["CommBillID"]);
 			Assert.Equal("cheque 1", saved["Remarks"]);
 			Assert.True(IsReconciled(receivable));
@@ -89,7 +89,7 @@ namespace VMGold.MI.Tests
 			Assert.True(receipts.SaveMasterDetails(row, Bill(Db.Unique("B"))));
 
 			int receivable = (int)row["ReceivableID"];
-			Assert.Equal(500d, receipts.GetMasterRow(receivable)["CommReceived"]);
+			Assert.Equal(500, receipts.GetMasterRow(receivable)["CommReceived"]);
 			Assert.Equal(policy, receipts.GetMasterRow(receivable)["PoliKey"]);
 			Assert.Equal(Due.AddYears(1), Db.Scalar("SELECT FUPDate FROM dbo.UXPolicy WHERE PoliKey = @p0", policy));
 		}
@@ -144,7 +144,8 @@ namespace VMGold.MI.Tests
 		[Fact]
 		public void WithoutAToleranceRowOnlyTheFullAmountReconciles()
 		{
-			int full = Receivable(policy, 500);
+			// A fractional commission is held in whole units.
+			int full = Receivable(policy, 500.4);
 			int shortOf = Receivable(policy, 500);
 
 			receipts.SaveMasterDetails(Receipt(full, 500), Bill(Db.Unique("B")));

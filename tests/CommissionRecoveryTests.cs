@@ -95,7 +95,9 @@ namespace VMGold.MI.Tests
 		{
 			int received = Received(500);
 			(DataRow master, DataSet details) = Lines(Db.Unique("RB"), (received, true, Miscellaneous, 500));
-			recoveries.SaveMasterDetails(master, details);
+			// A refused delete rolls back, so the next save on the same DataLib goes through.
+			Assert.Throws<Bralerio.AppServices.Exception.Exception>(() => recoveries.DeleteMaster(0));
+			Assert.True(recoveries.SaveMasterDetails(master, details));
 
 			Assert.True(recoveries.DeleteMaster(received));
 

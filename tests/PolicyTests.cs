@@ -147,12 +147,13 @@ namespace VMGold.MI.Tests
 			Assert.Equal(100m, read.Tables["PolicyAvailableUlipFunds"].Rows[0]["Allocation"]);
 			Assert.Equal(2, read.Tables["PremiumScheduleData"].Rows.Count);
 			Assert.Equal(100m, Db.Scalar("SELECT d.CBUnits FROM dbo.UXUlipTran t JOIN dbo.UXUlipTranDeta d ON d.TranId = t.TranID WHERE t.PoliKey = @p0 AND t.CBFriz = 1", key));
-			Assert.Equal(2500d, Db.Scalar("SELECT r.CommReceivable FROM dbo.UXPremDepo d JOIN dbo.UXCommReceivable r ON r.PremDepoKey = d.PremDepoKey WHERE d.PoliKey = @p0", key));
+			Assert.Equal(2500, Db.Scalar("SELECT r.CommReceivable FROM dbo.UXPremDepo d JOIN dbo.UXCommReceivable r ON r.PremDepoKey = d.PremDepoKey WHERE d.PoliKey = @p0", key));
 		}
 		[Fact]
 		public void EditSavesTheReadRowAgainAndRebuildsTheDeposit()
 		{
 			int key = SaveNew(Db.Unique("P"));
+			object oldDeposit = Db.Scalar("SELECT PremDepoKey FROM dbo.UXPremDepo WHERE PoliKey = @p0", key);
 			DataRow row = master.GetMasterRow(key);
 			row["Remarks"] = "edited";
 
@@ -161,6 +162,7 @@ namespace VMGold.MI.Tests
 			Assert.Equal("edited", master.GetMasterRow(key)["Remarks"]);
 			Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT count(*) FROM dbo.UXPremDepo WHERE PoliKey = @p0", key)));
 			Assert.Equal(2, DetailsOf(key).Tables["PremiumScheduleData"].Rows.Count);
+			Assert.Null(Db.Scalar("SELECT ReceivableID FROM dbo.UXCommReceivable WHERE PremDepoKey = @p0", oldDeposit));
 		}
 
 		[Fact]
@@ -187,12 +189,20 @@ namespace VMGold.MI.Tests
 		{
 			string number = Db.Unique("P");
 			int key = SaveNew(number);
+			object deposit = Db.Scalar("SELECT PremDepoKey FROM dbo.UXPremDepo WHERE PoliKey = @p0", key);
+			int receipt = Db.Insert("UXCommReceived", "ReceivableID", Db.Scalar("SELECT min(ReceivableID) FROM dbo.UXCommReceivable WHERE PremDepoKey = @p0", deposit), "CommReceived", 2500);
+			int tranId = Db.Insert("UXUlipTran", "PoliKey", key, "TranTypeId", (short)2);
+			Db.Insert("UXUlipTranDeta", "TranId", tranId, "FundId", fund, "Units", 10m);
 
 			Assert.True(master.DeleteMaster(key));
 
 			Assert.Equal(DataRowState.Detached, master.GetMasterRow(key).RowState);
 			Assert.Equal(0, KeyOf(number));
 			Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT count(*) FROM dbo.UXPoliPremSche WHERE PoliKey = @p0", key)));
+			Assert.Null(Db.Scalar("SELECT PremDepoKey FROM dbo.UXPremDepo WHERE PoliKey = @p0", key));
+			Assert.Null(Db.Scalar("SELECT ReceivedID FROM dbo.UXCommReceived WHERE ReceivedID = @p0", receipt));
+			Assert.Null(Db.Scalar("SELECT TranId FROM dbo.UXUlipTranDeta WHERE TranId = @p0", tranId));
+			Assert.Null(Db.Scalar("SELECT TranID FROM dbo.UXUlipTran WHERE PoliKey = @p0", key));
 		}
 
 		[Fact]

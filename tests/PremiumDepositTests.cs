@@ -99,7 +99,7 @@ namespace VMGold.MI.Tests
 			Assert.Equal(10000m, saved["Premium"]);
 			Assert.Equal(20000m, saved["TotaPremPaid"]);
 			Assert.Equal(Due.AddYears(1), Db.Scalar("SELECT FUPDate FROM dbo.UXPolicy WHERE PoliKey = @p0", policy));
-			Assert.Equal(500d, Db.Scalar("SELECT CommReceivable FROM dbo.UXCommReceivable WHERE PremDepoKey = @p0", key));
+			Assert.Equal(500, Db.Scalar("SELECT CommReceivable FROM dbo.UXCommReceivable WHERE PremDepoKey = @p0", key));
 			DataSet ulip = deposits.GetMasterDetailData(Db.Parameters("PremDepoKey", key));
 			Assert.Equal(key, ulip.Tables["UlipTransaction"].Rows[0]["PremDepoKey"]);
 			Assert.Equal(50m, ulip.Tables["UlipDetailTable"].Rows[0]["Units"]);

@@ -139,6 +139,10 @@ namespace VMGold.MI.Tests
 			units.Tables[0].Rows[0]["CBUnits"] = 500d;
 			Assert.True(adjustments.SaveMasterDetails(frozen, units));
 
+			DataRow header = adjustments.GetMasterRow(frozen["TranID"]);
+			header["Remarks"] = "header only";
+			Assert.True(adjustments.SaveMaster(header));
+
 			Add(topUps, Day1, TopUp, 100);
 
 			Assert.Equal(500m, ClosingBalance((int)frozen["TranID"]));

@@ -90,9 +90,10 @@ namespace Bralerio.AppServices.Exception
 	}
 
 	/// <summary>
-	/// The application's exception: either a wrapped system failure or a collection of errors.
+	/// The application's exception: either a wrapped system failure or a collection of errors. It is a
+	/// SystemException, so callers that roll back in catch (SystemException) catch it too.
 	/// </summary>
-	public class Exception : System.Exception
+	public class Exception : System.SystemException
 	{
 		private ErrorCollection errors;
 
