@@ -346,7 +346,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 					sql=	"EXECUTE "
                         + DBSettings.AppDBName(datalibrary.DBInUse) + "." + DBSettings.DBObjectOwner
                         + ".spPremiumDepositsRecordCount " + Convert.ToInt32(premium["PoliKey"])
-                        + ",'" + Convert.ToDateTime(premium["DueDate"]).ToString("dd/MMM/yyyy") + "'";
+                        + ",'" + Convert.ToDateTime(premium["DueDate"]).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
 
 					// The count runs on the same transaction, so the procedure sees the deposit
 					// saved above.
@@ -490,7 +490,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 				{
 					//if no tolerance settings available for this insurer , we are simply using the 
 					// CommReceivable and CommReceived of CommReceived master.
-					if (Convert.ToInt32 (masterRow["CommReceivable"].ToString()) <= Convert.ToInt32(masterRow["CommReceived"].ToString()))
+					if (Convert.ToDouble(masterRow["CommReceivable"]) <= Convert.ToDouble(masterRow["CommReceived"]))
 					{
 						isTolerable = true ;
 					}
@@ -595,6 +595,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 					{
 						isTolerable=true;
 					}
+				}
+				else
+				{
+					// No tolerance below the receivable: any shortfall needs correction.
+					isTolerable=false;
 				}
 			}
 			return isTolerable;

@@ -335,9 +335,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
             finally
             {
                 queryString = null;
-                // Dispose runs on every path; if GetConnection throws first, dbTranaction is still
-                // null at this point.
-                dbTranaction.Dispose();
+                // Dispose runs on every path where the transaction was begun.
+                if (dbTranaction != null)
+                    dbTranaction.Dispose();
             }
 
             return returnValue;
@@ -933,7 +933,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 
                 // Copy is taken so that a schedule loaded below replaces only this local table and
                 // leaves the caller's data set unchanged.
-                ScheduleTable = dsDetailData.Tables["PremiumScheduleData"].Copy();
+                if (dsDetailData.Tables["PremiumScheduleData"] != null)
+                    ScheduleTable = dsDetailData.Tables["PremiumScheduleData"].Copy();
 
                 // When the caller sent no schedule rows, the stored schedule for the policy is
                 // loaded instead.
@@ -1429,7 +1430,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
                     else
                     {
                         // The dates go into the SQL text as dd/MMM/yyyy strings.
-                        query = "SELECT COUNT(PoliPremID) FROM " + Bralerio.Shared.VMGold.DBSettings.AppDBName(this.datalibrary.DBInUse) + "." + Bralerio.Shared.VMGold.DBSettings.DBObjectOwner + ".UXPoliPremSche WHERE PoliKey = " + polikey + " AND DueDate >= '" + Convert.ToDateTime(masterRow["CommDate"]).ToString("dd/MMM/yyyy") + "' AND DueDate < '" + Convert.ToDateTime(masterRow["FUPDate"]).ToString("dd/MMM/yyyy") + "'";
+                        query = "SELECT COUNT(PoliPremID) FROM " + Bralerio.Shared.VMGold.DBSettings.AppDBName(this.datalibrary.DBInUse) + "." + Bralerio.Shared.VMGold.DBSettings.DBObjectOwner + ".UXPoliPremSche WHERE PoliKey = " + polikey + " AND DueDate >= '" + Convert.ToDateTime(masterRow["CommDate"]).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' AND DueDate < '" + Convert.ToDateTime(masterRow["FUPDate"]).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
                     }
                     // This query runs outside the save transaction; it reads schedule rows that
                     // the committed save has already written.

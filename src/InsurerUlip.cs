@@ -397,7 +397,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 				fundsTransaction = "";
 				// Dates are passed as dd/MMM/yyyy text inside the EXECUTE string, which relies on
 				// the server accepting that format.
-				fundsTransaction = polikey +", "+fund +", '" + Convert.ToDateTime(masterRow["TranDate"]).ToString("dd/MMM/yyyy")+"'";
+				fundsTransaction = polikey +", "+fund +", '" + Convert.ToDateTime(masterRow["TranDate"]).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture)+"'";
 
 				fundsQuery = "EXECUTE "+fundsProc+" "+fundsTransaction + tranProc;
 				AvailDataTable = dataLib.GetDataTable(trans, fundsQuery , "UlipTrans");
@@ -648,10 +648,10 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 					{
 						availDataTemp.ImportRow(tableView[cnt].Row);
 					}
-					// The expression string is built from diffUnits' current-culture text, so with
+					// The expression string is built from diffUnits' invariant text, so with
 					// diffUnits = -5 and CBUnits = 3 the column NewCBUnits evaluates to -2 and the
 					// row is flagged as negative.
-					strExp = Convert.ToDouble(diffUnits) + " + CBUnits ";
+					strExp = Convert.ToDouble(diffUnits).ToString(System.Globalization.CultureInfo.InvariantCulture) + " + CBUnits ";
 					availDataTemp.Columns["NewCBUnits"].Expression = strExp;
 					if(availDataTemp.Select("NewCBUnits < 0 ").Length > 0)
 					{

@@ -133,7 +133,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 					if(premiumDR["TranType"].ToString() != "T")
 					{
 						//Check the Record count in the table.
-						query = "EXECUTE " + DBSettings.AppDBName(datalibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spPremiumDepositsRecordCount " + Convert.ToInt32(premiumDR["PoliKey"]) + " , '" + Convert.ToDateTime(premiumDT.Rows[0]["DueTo"]).ToString("dd/MMM/yyyy") + "'";
+						query = "EXECUTE " + DBSettings.AppDBName(datalibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spPremiumDepositsRecordCount " + Convert.ToInt32(premiumDR["PoliKey"]) + " , '" + Convert.ToDateTime(premiumDT.Rows[0]["DueTo"]).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
 						obj = datalibrary.ExecuteScalar(trans, CommandType.Text, query);
 						if(obj != null)
 							recCount = Convert.ToInt16(obj);
@@ -602,7 +602,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 				if(premium["TranType"].ToString() != "T")
 				{
 					//Check the Record count in the table.
-					query = "EXECUTE " + DBSettings.AppDBName(datalibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spPremiumDepositsRecordCount " + Convert.ToInt32(premium["PoliKey"]) + ",'" + Convert.ToDateTime(premium["DueTo"]).ToString("dd/MMM/yyyy") + "'";
+					query = "EXECUTE " + DBSettings.AppDBName(datalibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spPremiumDepositsRecordCount " + Convert.ToInt32(premium["PoliKey"]) + ",'" + Convert.ToDateTime(premium["DueTo"]).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
 					obj = datalibrary.ExecuteScalar(trans, CommandType.Text, query);
 					if(obj != null)
 						recCount = Convert.ToInt16(obj);
@@ -676,14 +676,15 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 						msg = "Units entry of this premium deposit cannot be reverted as \nthe balances will become negative. \n An adjustment entry has been created with the remark \n 'From dishonour premium deposit entry'";
 						// As in DeleteMaster, the save and the unit adjustment are committed
 						// first and the transaction is let go. The "Dishonoured" warning is then
-						// thrown, so the caller sees an exception for stored work. Other errors of
-						// this type are swallowed here, and the save carries on to the final commit.
+						// thrown, so the caller sees an exception for stored work. Any other error
+						// goes on to the catch below, which rolls the save back.
 						trans.Commit();
 						trans = null;
 						retValue = true;
 						polErrors.Add(new Error(ErrorTypes.Insurer, SeverityTypes.Warning, 0, "Dishonoured", msg));
 						throw new Exception.Exception(polErrors);
 					}
+					throw;
 				}
 				trans.Commit();
 				retValue = true;
@@ -757,7 +758,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 				case "M":
 					comm=System.Convert.ToDateTime(CommDate);
 					tim=Fupdate-comm;
-					CntMode=Math.Round(tim.TotalDays/30.31);
+					CntMode=Math.Round(tim.TotalDays/30.44);
 					TotalPremPaid=CntMode*Amount;
 					break;
 				case "A":

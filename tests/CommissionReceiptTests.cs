@@ -133,12 +133,16 @@ namespace VMGold.MI.Tests
 			Db.Insert("UXCommTolerance", "InsuID", insurer, "CommToleAmou", 5d, "IsPlusTole", (short)1, "IsMinuTole", (short)0);
 			int within = Receivable(policy, 500);
 			int past = Receivable(policy, 500);
+			int under = Receivable(policy, 500);
 
 			receipts.SaveMasterDetails(Receipt(within, 505), Bill(Db.Unique("B")));
 			receipts.SaveMasterDetails(Receipt(past, 506), Bill(Db.Unique("B")));
+			receipts.SaveMasterDetails(Receipt(under, 499), Bill(Db.Unique("B")));
 
 			Assert.True(IsReconciled(within));
 			Assert.False(IsReconciled(past));
+			// A shortfall is not within tolerance when the insurer allows none below.
+			Assert.False(IsReconciled(under));
 		}
 
 		[Fact]
@@ -153,6 +157,16 @@ namespace VMGold.MI.Tests
 
 			Assert.True(IsReconciled(full));
 			Assert.False(IsReconciled(shortOf));
+
+			// A caller's row may hold the received amount with its fraction.
+			int fraction = Receivable(policy, 500);
+			DataRow own = Receipt(fraction, 0);
+			DataTable amounts = own.Table.Clone();
+			amounts.Columns["CommReceived"].DataType = typeof(decimal);
+			amounts.ImportRow(own);
+			amounts.Rows[0]["CommReceived"] = 500.5m;
+			Assert.True(receipts.SaveMasterDetails(amounts.Rows[0], Bill(Db.Unique("B"))));
+			Assert.True(IsReconciled(fraction));
 		}
 	}
 }

@@ -151,10 +151,24 @@ namespace VMGold.MI.Tests
 		}
 
 		[Fact]
-		public void UnitsThatCannotBeReversedBecomeAnAdjustmentWithAWarning()
+		public void NewDishonouredMonthlyEntryCountsThePremiumsSinceCommencement()
+		{
+			DataRow row = NewDeposit(Due);
+			row["Dishonoured"] = 1;
+			row["Premium"] = 1000m;
+			DataSet details = Details(Due, 0);
+			details.Tables["PolicyDetail"].Rows[0]["PaymMode"] = "M";
+			details.Tables["PolicyDetail"].Rows[0]["CommDate"] = Due.AddYears(-20);
+
+			Save(row, details);
+
+			Assert.Equal(240000m, Db.Scalar("SELECT TotaPremPaid FROM dbo.UXPolicy WHERE PoliKey = @p0", policy));
+		}
+
+		/// <summary>A deposit of 100 units, 80 of which a later withdrawal takes, so they cannot be reversed.</summary>
+		private int DepositWithWithdrawnUnits()
 		{
 			int key = Save(NewDeposit(Due), Details(Due, 100));
-			int tranId = (int)Db.Scalar("SELECT TranID FROM dbo.UXUlipTran WHERE PremDepoKey = @p0", key);
 			InsurerUlipWithdrawalMaster withdrawals = new InsurerUlipWithdrawalMaster();
 			withdrawals.DataLibrary = lib;
 			DataRow withdrawal = withdrawals.GetMasterRow(0);
@@ -164,6 +178,14 @@ namespace VMGold.MI.Tests
 			withdrawal["ModiBy"] = 1;
 			DataSet units = Details(Due, -80);
 			Assert.True(withdrawals.SaveMasterDetails(withdrawal, units));
+			return key;
+		}
+
+		[Fact]
+		public void UnitsThatCannotBeReversedBecomeAnAdjustmentWithAWarning()
+		{
+			int key = DepositWithWithdrawnUnits();
+			int tranId = (int)Db.Scalar("SELECT TranID FROM dbo.UXUlipTran WHERE PremDepoKey = @p0", key);
 
 			var warning = Assert.Throws<Bralerio.AppServices.Exception.Exception>(() => deposits.DeleteMaster(key));
 
@@ -173,6 +195,23 @@ namespace VMGold.MI.Tests
 			Assert.Equal(DataRowState.Detached, deposits.GetMasterRow(key).RowState);
 			Assert.Equal((short)5, Db.Scalar("SELECT TranTypeId FROM dbo.UXUlipTran WHERE TranID = @p0 AND PremDepoKey IS NULL", tranId));
 			Assert.Equal("From Deleted premium deposit entry", Db.Scalar("SELECT Remarks FROM dbo.UXUlipTran WHERE TranID = @p0", tranId));
+		}
+
+		[Fact]
+		public void DishonouringUnitsThatCannotBeReversedWarnsAfterSaving()
+		{
+			int key = DepositWithWithdrawnUnits();
+			DataRow again = NewDeposit(Due);
+			again["DishonouredPremDepoKey"] = key;
+			DataSet details = Details(Due, 0);
+			details.Tables["UlipTransaction"].Clear();
+
+			var warning = Assert.Throws<Bralerio.AppServices.Exception.Exception>(() => deposits.SaveMasterDetails(again, details));
+
+			Assert.Equal(1, warning.Errors.Count);
+			foreach (Error error in warning.Errors)
+				Assert.Equal("Dishonoured", error.ErrorSource);
+			Assert.Equal((short)1, Db.Scalar("SELECT Dishonoured FROM dbo.UXPremDepo WHERE PremDepoKey = @p0", key));
 		}
 	}
 }
