@@ -254,8 +254,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 			{
 				if(trans != null)
 				{
-					// Every error is rolled back and then rethrown, either as it is or wrapped
-					// with the method name.
+					// Every error is rolled back, unless its work was already committed, and then
+					// rethrown, either as it is or wrapped with the method name.
 					trans.Rollback();
 				}
 				throw polEx;
